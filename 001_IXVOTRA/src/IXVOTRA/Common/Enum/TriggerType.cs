@@ -1,0 +1,7 @@
+namespace IXVOTRA.Common.Enum
+{
+    public enum TriggerType
+    {
+        LiveDiagnosis,
+    }
+}
