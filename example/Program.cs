@@ -15,8 +15,9 @@ gatt.WriteCharacteristic.Write(Encoding.UTF8.GetBytes("*IDN?\n"));
 Console.WriteLine($"Read 20: {Text(gatt.ReadCharacteristic.Read(20))}");
 Console.WriteLine($"Read 20: {Text(gatt.ReadCharacteristic.Read(20))}");
 
-// A central that subscribes with a PDU size of 20 and writes a command in two pieces.
-var central = gatt.NotifyCharacteristic.Subscribe(20);
+// A central that subscribes with a PDU size of 23 (20 bytes a notification) and writes a command in
+// two pieces.
+var central = gatt.NotifyCharacteristic.Subscribe(23);
 gatt.WriteCharacteristic.Write(Encoding.UTF8.GetBytes("SYST:"));
 gatt.WriteCharacteristic.Write(Encoding.UTF8.GetBytes("VERS?\n"));
 foreach (var piece in central.Notifications)

@@ -153,10 +153,10 @@ namespace IXVOTRA.BLL.NngService
             {
                 model.IsOnline = true;
                 var BarometerAdapter = await BluetoothAdapter.GetDefaultAsync();
-                var BarometerRadioDevice = await BarometerAdapter.GetRadioAsync();
+                var BarometerRadioDevice = BarometerAdapter == null ? null : await BarometerAdapter.GetRadioAsync();
                 // The on/off state is read from the WinRT radio of the default adapter, not from
-                // the watcher.
-                model.IsTurnON = BarometerRadioDevice.State == Windows.Devices.Radios.RadioState.On;
+                // the watcher; with no adapter or radio it reads as off.
+                model.IsTurnON = BarometerRadioDevice?.State == Windows.Devices.Radios.RadioState.On;
                 model.Name = IXVOTRA.Platform.BluetoothManager.AdapterWatcher?.UsbBluetoothDevice?.LocalName ?? string.Empty;
                 // MAC is always sent empty.
                 model.MAC = string.Empty;
@@ -519,10 +519,13 @@ namespace IXVOTRA.BLL.NngService
         {
             // Removal matches on DeviceID with ordinal string equality. Only the first matching
             // entry is removed, and devices that are not GPIB never match.
-            var index = ServiceManager.GPIBDeviceList.FindIndex(device => { if (string.Equals(device.DeviceID, e.DeviceID)) return true; else return false; });
-            if (index != -1)
+            lock (ServiceManager.Lockobj)
             {
-                ServiceManager.GPIBDeviceList.RemoveAt(index);
+                var index = ServiceManager.GPIBDeviceList.FindIndex(device => { if (string.Equals(device.DeviceID, e.DeviceID)) return true; else return false; });
+                if (index != -1)
+                {
+                    ServiceManager.GPIBDeviceList.RemoveAt(index);
+                }
             }
         }
 
@@ -535,8 +538,8 @@ namespace IXVOTRA.BLL.NngService
             UsbGPIBDevice usbGPIBDevice = UsbGPIBDevice.GetAttachedGPIBDevice(e.DeviceID, "GPIB");
             if (usbGPIBDevice != null)
             {
-
-                ServiceManager.GPIBDeviceList.Add(usbGPIBDevice);
+                lock (ServiceManager.Lockobj)
+                    ServiceManager.GPIBDeviceList.Add(usbGPIBDevice);
             }
         }
 

@@ -15,10 +15,13 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
 
         public event TypedEventHandler<GattLocalCharacteristic, GattWriteRequestedEventArgs> WriteRequested;
 
+        /// <summary>
+        /// Each client receives at most its PDU size less the 3-byte header; the rest is cut off.
+        /// </summary>
         public Task NotifyValueAsync(IBuffer value)
         {
             foreach (var client in _SubscribedClients)
-                client.Notifications.Add(((ByteBuffer)value).Data);
+                client.Notifications.Add(((ByteBuffer)value).Data.Take(client.Session.MaxPduSize - 3).ToArray());
             return Task.CompletedTask;
         }
 

@@ -74,7 +74,7 @@ namespace IXVOTRA.Tests
         [Fact]
         public void ReplyIsNotifiedInPiecesOfFirstSubscribersPduToEverySubscriber()
         {
-            var first = _Server.GattServer.NotifyCharacteristic.Subscribe(20);
+            var first = _Server.GattServer.NotifyCharacteristic.Subscribe(23);
             var second = _Server.GattServer.NotifyCharacteristic.Subscribe(100);
             _Server.GattServer.WriteCharacteristic.Write(new byte[] { 1 });
 

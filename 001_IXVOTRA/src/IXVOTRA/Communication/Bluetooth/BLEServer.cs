@@ -126,10 +126,11 @@ namespace IXVOTRA.Communication.Bluetooth
                         GattSession gattSesion = characteristicResponseValue.SubscribedClients[0].Session;
 
                         // Only the first subscriber's PDU size sets the piece size, though each
-                        // notification goes to every subscribed client.
-                        int maxBytesToCopy = gattSesion.MaxPduSize;
+                        // notification goes to every subscribed client. A notification carries
+                        // the PDU size less its 3-byte header.
+                        int maxBytesToCopy = gattSesion.MaxPduSize - 3;
 
-                        // Ceiling division: 50 bytes with a PDU size of 20 give 3 pieces of 20, 20
+                        // Ceiling division: 50 bytes with a PDU size of 23 give 3 pieces of 20, 20
                         // and 10; a length of 0 sends nothing.
                         int num_of_packets = (length + maxBytesToCopy - 1) / maxBytesToCopy;
                         for (int i = 0; i < num_of_packets; i++)
@@ -150,7 +151,8 @@ namespace IXVOTRA.Communication.Bluetooth
                     {
                         // With no subscriber, the reply waits here for the device to read it.
                         Span<byte> data = new Span<byte>(buffer, offset, length);
-                        _ReadBuffer.AddRange(data.ToArray());
+                        lock (_ReadBuffer)
+                            _ReadBuffer.AddRange(data.ToArray());
                     }
                 }
             }
@@ -167,6 +169,7 @@ namespace IXVOTRA.Communication.Bluetooth
                 GattReadRequest gwr = await args.GetRequestAsync();
                 if (gwr != null)
                 {
+                    lock (_ReadBuffer)
                     if (_ReadBuffer.Count > 0)
                     {
                         DataWriter writer = new DataWriter();
@@ -186,6 +189,11 @@ namespace IXVOTRA.Communication.Bluetooth
                             gwr.RespondWithValue(writer.DetachBuffer());
                             _ReadBuffer.RemoveRange(start, end);
                         }
+                    }
+                    else
+                    {
+                        // Nothing buffered: the device gets an empty value.
+                        gwr.RespondWithValue(new DataWriter().DetachBuffer());
                     }
                 }
             }
