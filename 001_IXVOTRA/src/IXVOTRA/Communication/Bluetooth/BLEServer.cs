@@ -123,24 +123,24 @@ namespace IXVOTRA.Communication.Bluetooth
                 {
                     if (characteristicResponseValue.SubscribedClients.Count > 0)
                     {
-                        GattSession gattSesion = characteristicResponseValue.SubscribedClients[0].Session;
+                        GattSession gattSession = characteristicResponseValue.SubscribedClients[0].Session;
 
                         // Only the first subscriber's PDU size sets the piece size, though each
                         // notification goes to every subscribed client. A notification carries
                         // the PDU size less its 3-byte header.
-                        int maxBytesToCopy = gattSesion.MaxPduSize - 3;
+                        int maxBytesToCopy = gattSession.MaxPduSize - 3;
 
                         // Ceiling division: 50 bytes with a PDU size of 23 give 3 pieces of 20, 20
                         // and 10; a length of 0 sends nothing.
                         int num_of_packets = (length + maxBytesToCopy - 1) / maxBytesToCopy;
                         for (int i = 0; i < num_of_packets; i++)
                         {
-                            int offset2 = offset + i * maxBytesToCopy;
+                            int pieceOffset = offset + i * maxBytesToCopy;
                             int len = length - i * maxBytesToCopy;
                             if (len > maxBytesToCopy)
                                 len = maxBytesToCopy;
 
-                            Span<byte> data = new Span<byte>(buffer, offset2, len);
+                            Span<byte> data = new Span<byte>(buffer, pieceOffset, len);
 
                             DataWriter writer = new DataWriter();
                             writer.WriteBytes(data.ToArray());
@@ -166,8 +166,8 @@ namespace IXVOTRA.Communication.Bluetooth
 
             try
             {
-                GattReadRequest gwr = await args.GetRequestAsync();
-                if (gwr != null)
+                GattReadRequest grr = await args.GetRequestAsync();
+                if (grr != null)
                 {
                     lock (_ReadBuffer)
                     if (_ReadBuffer.Count > 0)
@@ -177,7 +177,7 @@ namespace IXVOTRA.Communication.Bluetooth
                         // Replies with at most the requested length from the front of the buffer:
                         // with 30 bytes buffered and 20 requested, it returns 20 and leaves 10 for
                         // the next read.
-                        int end = (int)gwr.Length;
+                        int end = (int)grr.Length;
                         if (end > start + _ReadBuffer.Count)
                         {
                             end = _ReadBuffer.Count - start;
@@ -186,14 +186,14 @@ namespace IXVOTRA.Communication.Bluetooth
                         {
                             List<byte> buff = _ReadBuffer.GetRange(start, end);
                             writer.WriteBytes(buff.ToArray());
-                            gwr.RespondWithValue(writer.DetachBuffer());
+                            grr.RespondWithValue(writer.DetachBuffer());
                             _ReadBuffer.RemoveRange(start, end);
                         }
                     }
                     else
                     {
                         // Nothing buffered: the device gets an empty value.
-                        gwr.RespondWithValue(new DataWriter().DetachBuffer());
+                        grr.RespondWithValue(new DataWriter().DetachBuffer());
                     }
                 }
             }
