@@ -149,20 +149,20 @@ namespace IXVOTRA.BLL.NngService
         internal static async void SystemPubBluetooth()
         {
             var model = new NngBluetooth();
-            if (IXVOTRA.Platform.BluetoothManager.AdapterWatcher != null && IXVOTRA.Platform.BluetoothManager.AdapterWatcher.IsOnline)
+            if (BluetoothManager.AdapterWatcher != null && BluetoothManager.AdapterWatcher.IsOnline)
             {
                 model.IsOnline = true;
-                var BarometerAdapter = await BluetoothAdapter.GetDefaultAsync();
-                var BarometerRadioDevice = BarometerAdapter == null ? null : await BarometerAdapter.GetRadioAsync();
+                var bluetoothAdapter = await BluetoothAdapter.GetDefaultAsync();
+                var bluetoothRadio = bluetoothAdapter == null ? null : await bluetoothAdapter.GetRadioAsync();
                 // The on/off state is read from the WinRT radio of the default adapter, not from
                 // the watcher; with no adapter or radio it reads as off.
-                model.IsTurnON = BarometerRadioDevice?.State == Windows.Devices.Radios.RadioState.On;
-                model.Name = IXVOTRA.Platform.BluetoothManager.AdapterWatcher?.UsbBluetoothDevice?.LocalName ?? string.Empty;
+                model.IsTurnON = bluetoothRadio?.State == Windows.Devices.Radios.RadioState.On;
+                model.Name = BluetoothManager.AdapterWatcher?.UsbBluetoothDevice?.LocalName ?? string.Empty;
                 // MAC is always sent empty.
                 model.MAC = string.Empty;
-                model.IsConnected = IXVOTRA.Platform.BluetoothManager.LEDeviceConnectionWatcher.IsConnected;
-                model.ConnectedMAC = IXVOTRA.Platform.BluetoothManager.LEDeviceConnectionWatcher?.FirstConnectedDeviceInfo?.Address ?? string.Empty;
-                model.ConnectedName = IXVOTRA.Platform.BluetoothManager.LEDeviceConnectionWatcher?.FirstConnectedDeviceInfo?.Name ?? string.Empty;
+                model.IsConnected = BluetoothManager.LEDeviceConnectionWatcher.IsConnected;
+                model.ConnectedMAC = BluetoothManager.LEDeviceConnectionWatcher?.FirstConnectedDeviceInfo?.Address ?? string.Empty;
+                model.ConnectedName = BluetoothManager.LEDeviceConnectionWatcher?.FirstConnectedDeviceInfo?.Name ?? string.Empty;
             }
             Send(Topic.GetBluetoothSuccess,
             model);
@@ -210,22 +210,22 @@ namespace IXVOTRA.BLL.NngService
         {
             try
             {
-                var lisNngDiagnosis = new NngDiagnosisCollections();
+                var nngDiagnosisCollections = new NngDiagnosisCollections();
 
                 //只展示 Exception，不展示 Warning
                 var list = LiveDiagnosis.ExceptionMgr.ExceptionDictionary.Where(o => o.Value.Loglevel == ExceptionLogLevel.ExceptionBitIndex);
                 foreach (var exceptionKeyValue in list)
                 {
-                    lisNngDiagnosis.DiagnosisList.Add(new NngDiagnosis
+                    nngDiagnosisCollections.DiagnosisList.Add(new NngDiagnosis
                     {
                         ExceptionCode = exceptionKeyValue.Value.ErrorCode,
-                        ExceptionTriggerType = Common.Enum.TriggerType.LiveDiagnosis,
+                        ExceptionTriggerType = TriggerType.LiveDiagnosis,
                         Level = exceptionKeyValue.Value.ExceptionLevel,
                         ExceptionParams = exceptionKeyValue.Value.Params?.ToList() ?? new List<string>(),
                         ExceptionDateTime = exceptionKeyValue.Value.ExceptionDateTime,
                     });
                 }
-                Send(Topic.SystemActiveDiagnosis, lisNngDiagnosis);
+                Send(Topic.SystemActiveDiagnosis, nngDiagnosisCollections);
             }
             catch (Exception ex)
             {
@@ -264,8 +264,6 @@ namespace IXVOTRA.BLL.NngService
                 var config = UserConfigManager.GetPersonalizationConfig();
                 // The time is taken once per publish, so every field reflects the same instant.
                 var dtn = DateTime.Now;
-                var dateFormat = config.DateFormat;
-                var timeFormat = config.TimeFormat;
                 nngSystemInfo.DateTimeInfo = new NngDateTimeInfo
                 {
                     DateTimeNow = dtn,
@@ -273,12 +271,11 @@ namespace IXVOTRA.BLL.NngService
                     TimeFormat = config.TimeFormat,
                 };
                 var nngVolumeInfo = new NngVolumeInfo();
-                var configVolume = UserConfigManager.GetPersonalizationConfig();
-                nngVolumeInfo.Volume = configVolume.VolumeValue;
-                nngVolumeInfo.TouchToneEnable = configVolume.EnableTouchTone;
-                nngVolumeInfo.PromptToneEnable = configVolume.EnablePromptTone;
-                nngVolumeInfo.OverrangeToneEnable = configVolume.EnableAlarmTone;
-                nngVolumeInfo.PressureSwitchToneEnable = configVolume.EnablePressureSwitchTone;
+                nngVolumeInfo.Volume = config.VolumeValue;
+                nngVolumeInfo.TouchToneEnable = config.EnableTouchTone;
+                nngVolumeInfo.PromptToneEnable = config.EnablePromptTone;
+                nngVolumeInfo.OverrangeToneEnable = config.EnableAlarmTone;
+                nngVolumeInfo.PressureSwitchToneEnable = config.EnablePressureSwitchTone;
 
                 nngSystemInfo.VolumeInfo = nngVolumeInfo;
                 Send(Topic.GetSystemInfoeSuccess, nngSystemInfo);
@@ -358,8 +355,8 @@ namespace IXVOTRA.BLL.NngService
         {
             try
             {
-                var byteMode = new NngByteModel(processDiagnosticType);
-                Send(Topic.ProcessDiagnosticUIOpenSuccess, byteMode);
+                var byteModel = new NngByteModel(processDiagnosticType);
+                Send(Topic.ProcessDiagnosticUIOpenSuccess, byteModel);
             }
             catch (Exception ex)
             {
@@ -371,8 +368,8 @@ namespace IXVOTRA.BLL.NngService
         {
             try
             {
-                var byteMode = new NngByteModel();
-                Send(Topic.ProcessDiagnosticUICloseSuccess, byteMode);
+                var byteModel = new NngByteModel();
+                Send(Topic.ProcessDiagnosticUICloseSuccess, byteModel);
             }
             catch (Exception ex)
             {
@@ -384,8 +381,8 @@ namespace IXVOTRA.BLL.NngService
         {
             try
             {
-                var byteMode = new NngByteModel();
-                Send(Topic.ProcessDiagnosticUStartOrStopSuccess, byteMode);
+                var byteModel = new NngByteModel();
+                Send(Topic.ProcessDiagnosticUStartOrStopSuccess, byteModel);
             }
             catch (Exception ex)
             {
@@ -521,7 +518,7 @@ namespace IXVOTRA.BLL.NngService
             // entry is removed, and devices that are not GPIB never match.
             lock (ServiceManager.Lockobj)
             {
-                var index = ServiceManager.GPIBDeviceList.FindIndex(device => { if (string.Equals(device.DeviceID, e.DeviceID)) return true; else return false; });
+                var index = ServiceManager.GPIBDeviceList.FindIndex(device => string.Equals(device.DeviceID, e.DeviceID));
                 if (index != -1)
                 {
                     ServiceManager.GPIBDeviceList.RemoveAt(index);
@@ -547,7 +544,7 @@ namespace IXVOTRA.BLL.NngService
         /// 当前Wifi状态
         /// </summary>
         /// <param name="state"></param>
-        private static void WifiPowerStateChange(object send, bool state)
+        private static void WifiPowerStateChange(object sender, bool state)
         {
             try
             {
@@ -596,11 +593,11 @@ namespace IXVOTRA.BLL.NngService
             {
                 // The removal message carries only PNPDeviceID. Clients pair it with the
                 // PNPDeviceID from the matching insert message.
-                var nngUDisksInserted = new NngUDisksDelete()
+                var nngUDisksDelete = new NngUDisksDelete()
                 {
                     PNPDeviceID = e.PNPDeviceID,
                 };
-                Send(Topic.UDisksDelete, nngUDisksInserted);
+                Send(Topic.UDisksDelete, nngUDisksDelete);
             }
             catch (Exception ex)
             {
